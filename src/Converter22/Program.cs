@@ -286,9 +286,9 @@ namespace Converter22
                         _LabelItem.Code = GetSingleElementValue("Code", "", _Element);
                         _LabelItem.MenuCaption = GetSingleElementValue("MenuCaption", "", _Element);
                         _LabelItem.Color = Color.FromArgb(Convert.ToInt32(GetSingleElementValue("Color", "0", _Element)));
-                        _LabelItem.UseHatchStyle = GetSingleElementValue("Code", "0", _Element) == "1";
+                        _LabelItem.UseHatchStyle = GetSingleElementValue("UseHatchStyle", "0", _Element) == "1";
                         HatchStyle _HatchStyle = HatchStyle.DarkUpwardDiagonal;
-                        Enum.TryParse<HatchStyle>(GetSingleElementValue("HatchStyle", "", _Element), out _HatchStyle);
+                        if (!Enum.TryParse<HatchStyle>(GetSingleElementValue("HatchStyle", "", _Element), out _HatchStyle)) _HatchStyle = HatchStyle.DarkUpwardDiagonal;
                         _LabelItem.HatchStyle = _HatchStyle;
    
                         _ScheduleOptions.CustomLabel.Add(_LabelItem);
@@ -307,9 +307,9 @@ namespace Converter22
                         _LabelItem.Code = GetSingleElementValue("Code", "", _Element);
                         _LabelItem.MenuCaption = GetSingleElementValue("MenuCaption", "", _Element);
                         _LabelItem.Color = Color.FromArgb(Convert.ToInt32(GetSingleElementValue("Color", "0", _Element)));
-                        _LabelItem.UseHatchStyle = GetSingleElementValue("Code", "0", _Element) == "1";
+                        _LabelItem.UseHatchStyle = GetSingleElementValue("UseHatchStyle", "0", _Element) == "1";
                         HatchStyle _HatchStyle = HatchStyle.DarkUpwardDiagonal;
-                        Enum.TryParse<HatchStyle>(GetSingleElementValue("HatchStyle", "", _Element), out _HatchStyle);
+                        if (!Enum.TryParse<HatchStyle>(GetSingleElementValue("HatchStyle", "", _Element), out _HatchStyle)) _HatchStyle = HatchStyle.DarkUpwardDiagonal;
                         _LabelItem.HatchStyle = _HatchStyle;
                         _ScheduleOptions.CustomStatus.Add(_LabelItem);
                     });
