@@ -323,7 +323,7 @@ namespace Converter22
                                                                                 }
                                                                             }
                                                                         }
-                                                                        _FieldObject.AdvanceControl.ClassOptions[_FieldControlClassName] = EvlaVia.BookCore.Common.Utilities.Serialize<EditorOptions>(_Editor, false);
+                                                                        _FieldObject.AdvanceControl.ClassOptions[string.Compare(_OptionsAssemblyType.FullName, _FieldControlClassName, true) == 0 ? _FieldObject.AdvanceControl.ClassName : _OptionsAssemblyType.FullName] = EvlaVia.BookCore.Common.Utilities.Serialize<EditorOptions>(_Editor, false);
 
                                                                     }
                                                                 }
@@ -338,7 +338,7 @@ namespace Converter22
                                         }
                                         string _FieldLookupEnabled = Converter.GetSingleElementValue("FieldLookupEnabled", "0", _MainLayout);
                                         string _FieldLookupFilePath = Converter.GetSingleElementValue("FieldLookupFilePath", "", _MainLayout);
-                                        string _FieldLookupTableIndex = Converter.GetSingleElementValue("FieldLookupTableIndex", "", _MainLayout);
+                                        string _FieldLookupTableIndex = Converter.GetSingleElementValue("FieldLookupTableIndex", "-1", _MainLayout);
                                         string _FieldLookupKeyField = Converter.GetSingleElementValue("FieldLookupKeyField", "", _MainLayout);
                                         _FieldObject.Lookup.Enabled = _FieldLookupEnabled == "1";
                                         _FieldObject.Lookup.SourceLocation = _FieldLookupFilePath;
@@ -404,7 +404,7 @@ namespace Converter22
                                         _FieldObject.AutoIncrement.Enabled = _FieldDefaultPatternEnabled == "1";
                                         _FieldObject.AutoIncrement.DefaultPattern = _FieldDefaultPattern;
                                         _FieldObject.AutoIncrement.ResetPattern = _FieldResetPattern;
-                                        string _FieldAggregateDetailTableIndex = Converter.GetSingleElementValue("FieldAggregateDetailTableIndex", "", _MainLayout);
+                                        string _FieldAggregateDetailTableIndex = Converter.GetSingleElementValue("FieldAggregateDetailTableIndex", "-1", _MainLayout);
                                         string _FieldAggregateFieldName = Converter.GetSingleElementValue("FieldAggregateFieldName", "", _MainLayout);
                                         string _FieldAggregateType = Converter.GetSingleElementValue("FieldAggregateType", "", _MainLayout);
                                         _FieldObject.DetailAggregate.DetailTableID = Convert.ToInt64(_FieldAggregateDetailTableIndex);

@@ -143,6 +143,11 @@ namespace Converter22
                     Environment.ExitCode = 1;
                 }
             }
+            else
+            {
+                Common.ShowError(string.Format("Cannot find the file [{0}]!", _InputFile));
+                Environment.ExitCode = 1;
+            }
             try
             {
                 if (_Data != null)
@@ -186,6 +191,10 @@ namespace Converter22
             {
                 ScheduleObject _ScheduleObject = ConvertScheduleObject(_Document);
                 _Data = Utilities.Serialize<ScheduleObject>(_ScheduleObject, false);
+            }
+            else
+            {
+                throw new NotSupportedException(string.Format("Unknown type [{0}]!", pType));
             }
             return _Data;            
         }

@@ -123,7 +123,7 @@ namespace Converter22.Tests
         private static string FieldXml(string pName, string pType, string pClass, string pMore)
         {
             return string.Format("<Field><TableIndex>1</TableIndex><FieldName>{0}</FieldName><FieldType>{1}</FieldType><FieldControlEnabled>1</FieldControlEnabled>" +
-                "<FieldControlClassName>{2}</FieldControlClassName><FieldLookupTableIndex>0</FieldLookupTableIndex><FieldAggregateDetailTableIndex>0</FieldAggregateDetailTableIndex>{3}</Field>",
+                "<FieldControlClassName>{2}</FieldControlClassName>{3}</Field>",
                 pName, pType, pClass, pMore);
         }
 
@@ -131,19 +131,22 @@ namespace Converter22.Tests
         public void FieldTypeSetsTheListedFields()
         {
             string _Book = MakeBook("insert into _tables values(1, 'Clients')",
-                "insert into _fields(INF_TBL_Index, INF_FieldName, INF_Type) values(1, 'Title', 'Text'), (1, 'Notes', 'Text')");
+                "insert into _fields(INF_TBL_Index, INF_FieldName, INF_Type) values(1, 'Title', 'Text'), (1, 'Notes', 'Text'), (1, 'Body', 'Text')");
             string _StringList = "EvlaVia.BookWindows.Editor.String.StringListEditor";
+            string _RichText = "EvlaVia.BookWindows.Editor.Memo.RichTextEditor";
+            string _RichTextMenu = "EvlaVia.BookWindows.Editor.Memo.RichTextMenuEditor";
 
             Import(_Book, "<Export><Fields>" + FieldXml("Title", "String", _StringList,
                 "<FieldExpressionType>Expression</FieldExpressionType><FieldExpressionString>[A]+1</FieldExpressionString>" +
                 "<FieldControlOptionsCollection><Editor><Class>" + _StringList + "</Class><Options><Item><Caption>Yes</Caption><Checked>True</Checked><Value>Y</Value></Item>" +
                 "<Item><Caption>No</Caption><Value>N</Value></Item></Options></Editor></FieldControlOptionsCollection>" +
-                "<FieldLookupEnabled>1</FieldLookupEnabled><FieldLookupKeyField>Code</FieldLookupKeyField>" +
+                "<FieldLookupEnabled>1</FieldLookupEnabled><FieldLookupTableIndex>2</FieldLookupTableIndex><FieldLookupKeyField>Code</FieldLookupKeyField>" +
                 "<FieldLookupMappings><FieldLookupMapping><Key>Name</Key><Value>Client</Value></FieldLookupMapping></FieldLookupMappings>" +
                 "<FieldLookupReplacements><FieldLookupReplacement><Key>k</Key><FieldName>City</FieldName><FieldExpression>[Town]</FieldExpression></FieldLookupReplacement></FieldLookupReplacements>" +
                 "<FieldDefaultPatternEnabled>1</FieldDefaultPatternEnabled><FieldDefaultPattern>A###</FieldDefaultPattern>" +
-                "<FieldAggregateFieldName>Qty</FieldAggregateFieldName><FieldAggregateType>SUM</FieldAggregateType>").Replace("<FieldLookupTableIndex>0<", "<FieldLookupTableIndex>2<") +
-                FieldXml("Notes", "Memo", "EvlaVia.BookWindows.Editor.Memo.RichTextEditor", "") + "</Fields></Export>",
+                "<FieldAggregateFieldName>Qty</FieldAggregateFieldName><FieldAggregateType>SUM</FieldAggregateType>") +
+                FieldXml("Notes", "Memo", _RichText, "<FieldControlOptionsCollection><Editor><Class>" + _RichText + "</Class></Editor></FieldControlOptionsCollection>") +
+                FieldXml("Body", "Memo", _RichTextMenu, "<FieldControlOptionsCollection><Editor><Class>" + _RichText + "</Class></Editor><Editor><Class>" + _RichTextMenu + "</Class></Editor></FieldControlOptionsCollection>") + "</Fields></Export>",
                 (_Import, _File) => _Import.ImportFieldType(_File));
 
             TableObject _Table = Assert.Single(Connect(_Book).Open().TableCollection);
@@ -164,7 +167,9 @@ namespace Converter22.Tests
             Assert.Equal("A###", _Title.AutoIncrement.DefaultPattern);
             Assert.Equal(EvlaVia.BookWindows.Editor.AggregateType.SUM, _Title.DetailAggregate.Aggregate);
             Assert.Equal("Qty", _Title.DetailAggregate.FieldName);
-            Assert.Equal("EvlaVia.BookWindows.Editor.Memo.RichTextMenuEditor", _Table.GetField("Notes").AdvanceControl.ClassName);
+            Assert.Equal(_RichTextMenu, _Table.GetField("Notes").AdvanceControl.ClassName);
+            Assert.Equal(new[] { _RichTextMenu }, _Table.GetField("Notes").AdvanceControl.ClassOptions.Keys);
+            Assert.Equal(new[] { _RichText, _RichTextMenu }, _Table.GetField("Body").AdvanceControl.ClassOptions.Keys);
             Assert.Equal(LookupType.None, _Table.GetField("Notes").Lookup.SourceType);
         }
 

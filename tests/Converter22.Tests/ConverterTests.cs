@@ -9,7 +9,9 @@ namespace Converter22.Tests
     using System;
     using System.Drawing.Drawing2D;
     using System.IO;
+    using System.Linq;
     using System.Runtime.Serialization.Formatters.Binary;
+    using System.Windows.Forms;
 
     using Xunit;
 
@@ -98,15 +100,25 @@ namespace Converter22.Tests
             Assert.Equal(HatchStyle.DarkUpwardDiagonal, _Status.HatchStyle);
         }
 
-        [Fact]
-        public void UnknownTypeOrMissingInputWritesNothing()
+        [Theory]
+        [InlineData("", "sheet")]
+        [InlineData(".missing", "view")]
+        public void UnknownTypeOrMissingInputFails(string pSuffix, string pType)
         {
             string _Input = TempFile("in.xml", "<View><TableIndex>1</TableIndex></View>");
             string _Output = _Input + ".bin";
+            int _ExitCode;
+            using (Timer _Timer = new Timer())
+            {
+                _Timer.Interval = 200;
+                _Timer.Tick += delegate { foreach (Form _Form in Application.OpenForms.Cast<Form>().ToList()) _Form.Close(); };
+                _Timer.Start();
+                new Converter(_Input + pSuffix, _Output, pType).StartConvert();
+                _ExitCode = Environment.ExitCode;
+                Environment.ExitCode = 0;
+            }
 
-            new Converter(_Input, _Output, "sheet").StartConvert();
-            new Converter(_Input + ".missing", _Output, "view").StartConvert();
-
+            Assert.Equal(1, _ExitCode);
             Assert.False(File.Exists(_Output));
         }
 
