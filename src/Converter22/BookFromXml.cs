@@ -132,11 +132,10 @@ namespace Converter22
                             List<XmlElement> _FieldXMLList = Converter.GetMultiElement(string.Format("Fields/Field[TableIndex={0}]", _TableObjectItem.ID), _Document.DocumentElement);
                             if (_FieldXMLList != null)
                             {
-                                _FieldXMLList.ForEach(delegate(XmlElement _MainLayout)
+                                _FieldXMLList.ForEach(delegate(XmlElement _FieldXML)
                                 {
-                                    string _FieldName = Converter.GetSingleElementValue("FieldName", "", _MainLayout);
-                                    string _FieldSize = Converter.GetSingleElementValue("FieldSize", "", _MainLayout);
-                                    string _FieldType = Converter.GetSingleElementValue("FieldType", "", _MainLayout);
+                                    string _FieldName = Converter.GetSingleElementValue("FieldName", "", _FieldXML);
+                                    string _FieldType = Converter.GetSingleElementValue("FieldType", "", _FieldXML);
                                     if (!string.IsNullOrEmpty(_FieldName))
                                     {
                                         string _SQL = string.Format("update _fields set INF_Type = @p1 where INF_TBL_Index = {0} and INF_FieldName = @p2", _TableObjectItem.ID);
@@ -150,25 +149,23 @@ namespace Converter22
                                 TableObject _Table = EvlaVia.BookCore.Common.Utilities.Clone<TableObject, BookObject>(_TableObject, false, true);
                                 _Table.AuthorizationCollection = new List<TableAuthorizationObject>();
                                 _Table.PluginDataCollection = new List<BasePluginObject>();
-                                _FieldXMLList.ForEach(delegate(XmlElement _MainLayout)
+                                _FieldXMLList.ForEach(delegate(XmlElement _FieldXML)
                                 {
-                                    string _FieldName = Converter.GetSingleElementValue("FieldName", "", _MainLayout);
-                                    string _FieldSize = Converter.GetSingleElementValue("FieldSize", "", _MainLayout);
-                                    string _FieldType = Converter.GetSingleElementValue("FieldType", "", _MainLayout);
+                                    string _FieldName = Converter.GetSingleElementValue("FieldName", "", _FieldXML);
                                     FieldObject _FieldObject = _TableObject.GetField(_FieldName);
                                     if (_FieldObject != null)
                                     {
                                         _FieldObject.Action = RequireAction.Replace;
-                                        string _FieldExpressionType = Converter.GetSingleElementValue("FieldExpressionType", "", _MainLayout);
-                                        string _FieldExpressionString = Converter.GetSingleElementValue("FieldExpressionString", "", _MainLayout);
+                                        string _FieldExpressionType = Converter.GetSingleElementValue("FieldExpressionType", "", _FieldXML);
+                                        string _FieldExpressionString = Converter.GetSingleElementValue("FieldExpressionString", "", _FieldXML);
                                         _FieldObject.FieldExpression.ExpressionString = _FieldExpressionString;
                                         FieldExpressType _FieldExpressType = FieldExpressType.Value;
                                         Enum.TryParse<FieldExpressType>(_FieldExpressionType, out _FieldExpressType);
                                         _FieldObject.FieldExpression.ExpressionType = _FieldExpressType;
-                                        string _FieldControlEnabled = Converter.GetSingleElementValue("FieldControlEnabled", "0", _MainLayout);
-                                        string _FieldControlClassName = Converter.GetSingleElementValue("FieldControlClassName", "", _MainLayout);
-                                        string _FieldControlOptions = Converter.GetSingleElementValue("FieldControlOptions", "", _MainLayout);   
-                                        string _FieldControlSettings = Converter.GetSingleElementValue("FieldControlSettings", "", _MainLayout);
+                                        string _FieldControlEnabled = Converter.GetSingleElementValue("FieldControlEnabled", "0", _FieldXML);
+                                        string _FieldControlClassName = Converter.GetSingleElementValue("FieldControlClassName", "", _FieldXML);
+                                        string _FieldControlOptions = Converter.GetSingleElementValue("FieldControlOptions", "", _FieldXML);   
+                                        string _FieldControlSettings = Converter.GetSingleElementValue("FieldControlSettings", "", _FieldXML);
                                         _FieldObject.AdvanceControl.Enabled = _FieldControlEnabled == "1";
                                         if (string.Compare("EvlaVia.BookWindows.Editor.Memo.RichTextEditor", _FieldControlClassName, true) == 0)
                                         {
@@ -181,7 +178,7 @@ namespace Converter22
                                         if (EditorType.EditorList.ContainsKey(_FieldObject.BaseType))
                                         {
                                             List<Type> _EditorList = EditorType.EditorList[_FieldObject.BaseType];
-                                            List<XmlElement> _EditorXMLList = Converter.GetMultiElement("FieldControlOptionsCollection/Editor", _MainLayout);
+                                            List<XmlElement> _EditorXMLList = Converter.GetMultiElement("FieldControlOptionsCollection/Editor", _FieldXML);
                                             _EditorXMLList.ForEach(delegate(XmlElement _EditorXML)
                                             {
                                                 string _EditorClass = Converter.GetSingleElementValue("Class", "", _EditorXML);
@@ -336,10 +333,10 @@ namespace Converter22
                                                 }
                                             });
                                         }
-                                        string _FieldLookupEnabled = Converter.GetSingleElementValue("FieldLookupEnabled", "0", _MainLayout);
-                                        string _FieldLookupFilePath = Converter.GetSingleElementValue("FieldLookupFilePath", "", _MainLayout);
-                                        string _FieldLookupTableIndex = Converter.GetSingleElementValue("FieldLookupTableIndex", "-1", _MainLayout);
-                                        string _FieldLookupKeyField = Converter.GetSingleElementValue("FieldLookupKeyField", "", _MainLayout);
+                                        string _FieldLookupEnabled = Converter.GetSingleElementValue("FieldLookupEnabled", "0", _FieldXML);
+                                        string _FieldLookupFilePath = Converter.GetSingleElementValue("FieldLookupFilePath", "", _FieldXML);
+                                        string _FieldLookupTableIndex = Converter.GetSingleElementValue("FieldLookupTableIndex", "-1", _FieldXML);
+                                        string _FieldLookupKeyField = Converter.GetSingleElementValue("FieldLookupKeyField", "", _FieldXML);
                                         _FieldObject.Lookup.Enabled = _FieldLookupEnabled == "1";
                                         _FieldObject.Lookup.SourceLocation = _FieldLookupFilePath;
                                         _FieldObject.Lookup.TableID = Convert.ToInt32(_FieldLookupTableIndex);
@@ -358,7 +355,7 @@ namespace Converter22
                                         }
 
                                         _FieldObject.Lookup.DisplayFieldCollection = new Dictionary<string, string>();
-                                        List<XmlElement> _LookupMappings = Converter.GetMultiElement("FieldLookupMappings", _MainLayout);
+                                        List<XmlElement> _LookupMappings = Converter.GetMultiElement("FieldLookupMappings", _FieldXML);
                                         _LookupMappings.ForEach(delegate(XmlElement _LookupMapping)
                                         {
                                             List<XmlElement> _FieldLookupMappings = Converter.GetMultiElement("FieldLookupMapping", _LookupMapping);
@@ -370,7 +367,7 @@ namespace Converter22
                                             });
                                         });
                                         int _ReplacementCount = 0;
-                                        List<XmlElement> _LookupReplacements = Converter.GetMultiElement("FieldLookupReplacements", _MainLayout);
+                                        List<XmlElement> _LookupReplacements = Converter.GetMultiElement("FieldLookupReplacements", _FieldXML);
                                         _LookupReplacements.ForEach(delegate(XmlElement _LookupReplacement)
                                         {
                                             List<XmlElement> _FieldLookupReplacements = Converter.GetMultiElement("FieldLookupReplacement", _LookupReplacement);
@@ -394,19 +391,19 @@ namespace Converter22
                                         {
                                             _FieldObject.Lookup.ReplacementCollectionEnabled = false;
                                         }
-                                        string _FieldLookupFilterEnabled = Converter.GetSingleElementValue("FieldLookupFilterEnabled", "0", _MainLayout);
-                                        string _FieldLookupFilterString = Converter.GetSingleElementValue("FieldLookupFilterString", "", _MainLayout);
+                                        string _FieldLookupFilterEnabled = Converter.GetSingleElementValue("FieldLookupFilterEnabled", "0", _FieldXML);
+                                        string _FieldLookupFilterString = Converter.GetSingleElementValue("FieldLookupFilterString", "", _FieldXML);
                                         _FieldObject.Lookup.AdvanceFilterEnabled = _FieldLookupFilterEnabled == "1";
                                         _FieldObject.Lookup.AdvanceFilter = _FieldLookupFilterString;
-                                        string _FieldDefaultPattern = Converter.GetSingleElementValue("FieldDefaultPattern", "", _MainLayout);
-                                        string _FieldDefaultPatternEnabled = Converter.GetSingleElementValue("FieldDefaultPatternEnabled", "0", _MainLayout);
-                                        string _FieldResetPattern = Converter.GetSingleElementValue("FieldResetPattern", "", _MainLayout);
+                                        string _FieldDefaultPattern = Converter.GetSingleElementValue("FieldDefaultPattern", "", _FieldXML);
+                                        string _FieldDefaultPatternEnabled = Converter.GetSingleElementValue("FieldDefaultPatternEnabled", "0", _FieldXML);
+                                        string _FieldResetPattern = Converter.GetSingleElementValue("FieldResetPattern", "", _FieldXML);
                                         _FieldObject.AutoIncrement.Enabled = _FieldDefaultPatternEnabled == "1";
                                         _FieldObject.AutoIncrement.DefaultPattern = _FieldDefaultPattern;
                                         _FieldObject.AutoIncrement.ResetPattern = _FieldResetPattern;
-                                        string _FieldAggregateDetailTableIndex = Converter.GetSingleElementValue("FieldAggregateDetailTableIndex", "-1", _MainLayout);
-                                        string _FieldAggregateFieldName = Converter.GetSingleElementValue("FieldAggregateFieldName", "", _MainLayout);
-                                        string _FieldAggregateType = Converter.GetSingleElementValue("FieldAggregateType", "", _MainLayout);
+                                        string _FieldAggregateDetailTableIndex = Converter.GetSingleElementValue("FieldAggregateDetailTableIndex", "-1", _FieldXML);
+                                        string _FieldAggregateFieldName = Converter.GetSingleElementValue("FieldAggregateFieldName", "", _FieldXML);
+                                        string _FieldAggregateType = Converter.GetSingleElementValue("FieldAggregateType", "", _FieldXML);
                                         _FieldObject.DetailAggregate.DetailTableID = Convert.ToInt64(_FieldAggregateDetailTableIndex);
                                         _FieldObject.DetailAggregate.FieldName = _FieldAggregateFieldName;
                                         AggregateType _AggregateType = AggregateType.NONE;
