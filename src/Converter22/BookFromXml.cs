@@ -373,12 +373,12 @@ namespace Converter22
                                             List<XmlElement> _FieldLookupReplacements = Converter.GetMultiElement("FieldLookupReplacement", _LookupReplacement);
                                             _FieldLookupReplacements.ForEach(delegate(XmlElement _LookupReplacementItem)
                                             {
-                                                string _FieldName1 = Converter.GetSingleElementValue("Key", "", _LookupReplacementItem);
-                                                string _FieldLookupMappingKey = Converter.GetSingleElementValue("FieldName", "", _LookupReplacementItem);
-                                                string _FieldLookupMappingValue = Converter.GetSingleElementValue("FieldExpression", "", _LookupReplacementItem);
-                                                if (!string.IsNullOrEmpty(_FieldName1))
+                                                string _FieldLookupReplacementKey = Converter.GetSingleElementValue("Key", "", _LookupReplacementItem);
+                                                string _FieldLookupReplacementFieldName = Converter.GetSingleElementValue("FieldName", "", _LookupReplacementItem);
+                                                string _FieldLookupReplacementExpression = Converter.GetSingleElementValue("FieldExpression", "", _LookupReplacementItem);
+                                                if (!string.IsNullOrEmpty(_FieldLookupReplacementKey))
                                                 {
-                                                    _FieldObject.Lookup.ReplacementCollection.Add(new FieldObject.LookupObject.LookupReplacement(_FieldLookupMappingKey, _FieldLookupMappingValue));
+                                                    _FieldObject.Lookup.ReplacementCollection.Add(new FieldObject.LookupObject.LookupReplacement(_FieldLookupReplacementFieldName, _FieldLookupReplacementExpression));
                                                     _ReplacementCount++;
                                                 }
                                             });
@@ -462,14 +462,13 @@ namespace Converter22
                             List<EvlaVia.BookWindows.Layout.CardLayoutItem> _CardLayoutCollection=new List<EvlaVia.BookWindows.Layout.CardLayoutItem>();
                             _LayoutXMLList.ForEach(delegate(XmlElement _LayoutItemXML)
                             {
-                                string pName = Converter.GetSingleElementValue("Name", "", _LayoutItemXML);
-                                string pGridLayout = Converter.GetSingleElementValue("Grid", "", _LayoutItemXML);
-                                string pCardLayout = Converter.GetSingleElementValue("Card", "", _LayoutItemXML);
-                                if (!string.IsNullOrEmpty(pCardLayout))
+                                string _Name = Converter.GetSingleElementValue("Name", "", _LayoutItemXML);
+                                string _CardLayout = Converter.GetSingleElementValue("Card", "", _LayoutItemXML);
+                                if (!string.IsNullOrEmpty(_CardLayout))
                                 {
                                     EvlaVia.BookWindows.Layout.CardLayoutItem _CardLayoutItem = new EvlaVia.BookWindows.Layout.CardLayoutItem();
-                                    _CardLayoutItem.Name = pName;
-                                    _CardLayoutItem.Data = Convert.FromBase64String(pCardLayout);
+                                    _CardLayoutItem.Name = _Name;
+                                    _CardLayoutItem.Data = Convert.FromBase64String(_CardLayout);
                                     _CardLayoutCollection.Add(_CardLayoutItem);
                                 }
                             });
@@ -481,8 +480,8 @@ namespace Converter22
                             }
                         }
                     });
-                    ImportShortItem(_Document, "DragItems/DragItemList/Item", 0);
-                    ImportShortItem(_Document, "DragItems/DragItemListBottom/Item", 1);
+                    ImportShortcutItem(_Document, "DragItems/DragItemList/Item", 0);
+                    ImportShortcutItem(_Document, "DragItems/DragItemListBottom/Item", 1);
 
                 }
             }
@@ -493,7 +492,7 @@ namespace Converter22
         /// <param name="pDocument"></param>
         /// <param name="pKey"></param>
         /// <param name="pIndex"></param>
-        private void ImportShortItem(XmlDocument pDocument, string pKey, int pIndex)
+        private void ImportShortcutItem(XmlDocument pDocument, string pKey, int pIndex)
         {
             List<EvlaVia.BookWindows.Book.BookPanel.PanelShortcutItem> _ShortcutItemCollection = new List<EvlaVia.BookWindows.Book.BookPanel.PanelShortcutItem>();
             
@@ -506,29 +505,29 @@ namespace Converter22
             {
                 byte[] _ShortcutItemBytes =
                    EvlaVia.BookCore.Common.Utilities.Serialize<EvlaVia.BookWindows.Book.BookPanel.PanelShortcutItem[]>(_ShortcutItemCollection.ToArray(), false);
-                string pbookKey = string.Format("shortcut_layout{0}", pIndex);
-                _BookObject.AddProperty<byte[]>(pbookKey, _ShortcutItemBytes);
-                _BookConnection.SaveBookSetting(_BookObject, pbookKey);
+                string _BookKey = string.Format("shortcut_layout{0}", pIndex);
+                _BookObject.AddProperty<byte[]>(_BookKey, _ShortcutItemBytes);
+                _BookConnection.SaveBookSetting(_BookObject, _BookKey);
             }
         }
         /// <summary>
         /// Generate Shortcut Items
         /// </summary>
-        /// <param name="_ShortcutItemCollection"></param>
-        /// <param name="_DragItemXML"></param>
-        private void GenerateShortcutItem(List<EvlaVia.BookWindows.Book.BookPanel.PanelShortcutItem> _ShortcutItemCollection, XmlElement _DragItemXML)
+        /// <param name="pShortcutItemCollection"></param>
+        /// <param name="pDragItemXML"></param>
+        private void GenerateShortcutItem(List<EvlaVia.BookWindows.Book.BookPanel.PanelShortcutItem> pShortcutItemCollection, XmlElement pDragItemXML)
         {
             EvlaVia.BookWindows.Book.BookPanel.PanelShortcutItem _DragItemData = new EvlaVia.BookWindows.Book.BookPanel.PanelShortcutItem();
-            _DragItemData.Key = Converter.GetSingleElementValue("Key", "", _DragItemXML);
-            _DragItemData.Caption = Converter.GetSingleElementValue("Caption", "", _DragItemXML);
-            _DragItemData.Description = Converter.GetSingleElementValue("Hint", "", _DragItemXML);
-            string _LargeImage = Converter.GetSingleElementValue("LargeImage", "", _DragItemXML);
-            string _SmallImage = Converter.GetSingleElementValue("SmallImage", "", _DragItemXML);
-            string _DataType = Converter.GetSingleElementValue("DataType", "", _DragItemXML);
+            _DragItemData.Key = Converter.GetSingleElementValue("Key", "", pDragItemXML);
+            _DragItemData.Caption = Converter.GetSingleElementValue("Caption", "", pDragItemXML);
+            _DragItemData.Description = Converter.GetSingleElementValue("Hint", "", pDragItemXML);
+            string _LargeImage = Converter.GetSingleElementValue("LargeImage", "", pDragItemXML);
+            string _SmallImage = Converter.GetSingleElementValue("SmallImage", "", pDragItemXML);
+            string _DataType = Converter.GetSingleElementValue("DataType", "", pDragItemXML);
             if (!string.IsNullOrEmpty(_LargeImage)) _DragItemData.LargeImage = GetImageByte(_LargeImage);
             if (!string.IsNullOrEmpty(_SmallImage)) _DragItemData.SmallImage = GetImageByte(_SmallImage);
             _DragItemData.Kind = GetPluginKind(_DataType);
-            _ShortcutItemCollection.Add(_DragItemData);
+            pShortcutItemCollection.Add(_DragItemData);
         }
 
         private byte[] GetImageByte(string pImageString)
