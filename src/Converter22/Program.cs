@@ -311,16 +311,16 @@ namespace Converter22
                     _ScheduleOptions.CustomStatus = new List<ScheduleObject.ColorCaptionItem>();
                     _StatusList.ForEach((_Element) =>
                     {
-                        ScheduleObject.ColorCaptionItem _LabelItem = new ScheduleObject.ColorCaptionItem();
-                        _LabelItem.Caption = GetSingleElementValue("Caption", "", _Element);
-                        _LabelItem.Code = GetSingleElementValue("Code", "", _Element);
-                        _LabelItem.MenuCaption = GetSingleElementValue("MenuCaption", "", _Element);
-                        _LabelItem.Color = Color.FromArgb(Convert.ToInt32(GetSingleElementValue("Color", "0", _Element)));
-                        _LabelItem.UseHatchStyle = GetSingleElementValue("UseHatchStyle", "0", _Element) == "1";
+                        ScheduleObject.ColorCaptionItem _StatusItem = new ScheduleObject.ColorCaptionItem();
+                        _StatusItem.Caption = GetSingleElementValue("Caption", "", _Element);
+                        _StatusItem.Code = GetSingleElementValue("Code", "", _Element);
+                        _StatusItem.MenuCaption = GetSingleElementValue("MenuCaption", "", _Element);
+                        _StatusItem.Color = Color.FromArgb(Convert.ToInt32(GetSingleElementValue("Color", "0", _Element)));
+                        _StatusItem.UseHatchStyle = GetSingleElementValue("UseHatchStyle", "0", _Element) == "1";
                         HatchStyle _HatchStyle = HatchStyle.DarkUpwardDiagonal;
                         if (!Enum.TryParse<HatchStyle>(GetSingleElementValue("HatchStyle", "", _Element), out _HatchStyle)) _HatchStyle = HatchStyle.DarkUpwardDiagonal;
-                        _LabelItem.HatchStyle = _HatchStyle;
-                        _ScheduleOptions.CustomStatus.Add(_LabelItem);
+                        _StatusItem.HatchStyle = _HatchStyle;
+                        _ScheduleOptions.CustomStatus.Add(_StatusItem);
                     });
                 }
 
