@@ -164,8 +164,6 @@ namespace Converter22
                                         _FieldObject.FieldExpression.ExpressionType = _FieldExpressType;
                                         string _FieldControlEnabled = Converter.GetSingleElementValue("FieldControlEnabled", "0", _FieldXML);
                                         string _FieldControlClassName = Converter.GetSingleElementValue("FieldControlClassName", "", _FieldXML);
-                                        string _FieldControlOptions = Converter.GetSingleElementValue("FieldControlOptions", "", _FieldXML);   
-                                        string _FieldControlSettings = Converter.GetSingleElementValue("FieldControlSettings", "", _FieldXML);
                                         _FieldObject.AdvanceControl.Enabled = _FieldControlEnabled == "1";
                                         if (string.Compare("EvlaVia.BookWindows.Editor.Memo.RichTextEditor", _FieldControlClassName, true) == 0)
                                         {
